@@ -18,7 +18,7 @@ public class cameraController : MonoBehaviour
         offset = transform.position - car.transform.position;
         // Stores the camera's rotation relative to the car so Update can reapply it on top of the
         // car's current rotation.
-        angles = transform.rotation*Quaternion.Inverse(car.transform.rotation);
+        angles = Quaternion.Inverse(car.transform.rotation)*transform.rotation;
     }
 
     // Update is called once per frame

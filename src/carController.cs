@@ -103,9 +103,8 @@ public class carController : MonoBehaviour
     {
         // The integral term accumulates every physics step and is never reset.
         interror = interror + (vr - av) * Time.fixedDeltaTime;
-        // The derivative term acts on the change in measured speed between steps rather than on
-        // the error.
-        float torque = kp*(vr - av) + kd*(av - vap)/Time.fixedDeltaTime + ki*interror;
+        // The derivative term acts on the change in measured speed between steps, damping it.
+        float torque = kp*(vr - av) + kd*(vap - av)/Time.fixedDeltaTime + ki*interror;
         return torque;
     }
     private float compute_steer(Vector3[] traj, Vector3 pos)
@@ -146,9 +145,9 @@ public class carController : MonoBehaviour
     {
         for (int i=0; i<traj.Length; i++)
         {
-            // Markers run from angle 0 up to just under PI, so the last marker does not reach the
-            // far end of the half-ellipse.
-            traj[i] = new Vector3(30*Mathf.Cos(Mathf.PI*i/traj.Length), 0, 50*Mathf.Sin(Mathf.PI*i/traj.Length));
+            // Markers run from angle 0 to PI, so the last marker stands at the far end of the
+            // half-ellipse.
+            traj[i] = new Vector3(30*Mathf.Cos(Mathf.PI*i/(traj.Length-1)), 0, 50*Mathf.Sin(Mathf.PI*i/(traj.Length-1)));
             Instantiate (point,traj[i], Quaternion.identity);
         }
     }
