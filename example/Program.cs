@@ -40,7 +40,7 @@ for (int step = 0; Time.time < 40; step++)
     yaw += speed * dt * MathF.Tan(front.leftWheel.steerAngle * Mathf.PI / 180) / 2.4f * 180 / Mathf.PI;
     car.transform.rotation = Quaternion.Euler(0, yaw, 0);
     rb.velocity = car.transform.rotation * new Vector3(0, 0, speed);
-    car.transform.position = car.transform.position + car.transform.rotation * new Vector3(0, 0, speed * dt);
+    car.transform.position = car.transform.position + rb.velocity * dt;
     Time.time += dt;
     cam.SendMessage("Update");
     if (step % 100 == 0 || Time.time >= 40)

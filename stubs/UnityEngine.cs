@@ -13,6 +13,7 @@ public struct Vector3
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+    public static Vector3 operator *(Vector3 a, float f) => new Vector3(a.x * f, a.y * f, a.z * f);
     public static Vector3 operator /(Vector3 a, float f) => new Vector3(a.x / f, a.y / f, a.z / f);
     public static float Distance(Vector3 a, Vector3 b) { Vector3 v = a - b; return MathF.Sqrt(v.x * v.x + v.y * v.y + v.z * v.z); }
     public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
