@@ -130,7 +130,7 @@ public class carController : MonoBehaviour
     
     private float atan_2(float z, float x)
     {
-        // Returns zero when the target lies straight ahead; otherwise the result is Atan(x/z) in
+        // Returns zero when the target lies straight ahead; otherwise the result is Atan2(x, z) in
         // degrees.
         if (Mathf.Abs(x) == 0)
         {
@@ -138,7 +138,7 @@ public class carController : MonoBehaviour
         }
         else
         {
-            return Mathf.Atan(x/z)*180/Mathf.PI;
+            return Mathf.Atan2(x, z)*180/Mathf.PI;
         }
     }
     void Start()

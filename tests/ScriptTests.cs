@@ -58,7 +58,7 @@ public class ScriptTests
             PlaceFrontAxle(Marker(nearest));
             car.SendMessage("FixedUpdate");
             Vector3 toward = Marker(aimed) - Marker(nearest);
-            float expected = MathF.Atan(toward.x / toward.z) * 180 / MathF.PI;
+            float expected = MathF.Atan2(toward.x, toward.z) * 180 / MathF.PI;
             Assert.Equal(expected, wheels[0].steerAngle, 3);
             Assert.Equal((wheels[0].steerAngle, 0f), (wheels[1].steerAngle, wheels[2].steerAngle));
         }
