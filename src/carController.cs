@@ -68,8 +68,6 @@ public class carController : MonoBehaviour
     private float velocityprofile(float a, float vmax, float d, float t, Vector3[] traj, Vector3 position)
     {
         float l = ascissa(traj);
-        // Nominal run time: time to ramp up to vmax plus time to cover the path length at vmax.
-        float T = vmax/a + l/vmax;
         int ind = nearest_point(traj, position);
         float si = ascissa(traj, ind);
         float vr;
@@ -104,12 +102,10 @@ public class carController : MonoBehaviour
         // The integral term accumulates every physics step and is never reset.
         interror = interror + (vr - av) * Time.fixedDeltaTime;
         // The derivative term acts on the change in measured speed between steps, damping it.
-        float torque = kp*(vr - av) + kd*(vap - av)/Time.fixedDeltaTime + ki*interror;
-        return torque;
+        return kp*(vr - av) + kd*(vap - av)/Time.fixedDeltaTime + ki*interror;
     }
     private float compute_steer(Vector3[] traj, Vector3 pos)
     {
-        float steer = 0;
         Vector3 tangent;
         int ind = nearest_point(traj, pos);
         // Aims ten markers ahead of the nearest one, clamped to the last marker near the path end.
@@ -123,9 +119,7 @@ public class carController : MonoBehaviour
         }
         Vector3 relativetangent = transform.InverseTransformDirection(tangent - pos);
         Debug.Log(tangent);
-        steer =  atan_2(relativetangent.z, relativetangent.x);
-    
-        return steer;
+        return atan_2(relativetangent.z, relativetangent.x);
     }
     
     private float atan_2(float z, float x)
@@ -196,7 +190,7 @@ public class carController : MonoBehaviour
         }
         rb = GetComponent<Rigidbody>();
         LocVel = transform.InverseTransformDirection(rb.velocity);
-        Rigidbody veltrack = Instantiate (velpoint,new Vector3(rb.velocity.z, 3, Time.time), Quaternion.identity);
+        Instantiate (velpoint,new Vector3(rb.velocity.z, 3, Time.time), Quaternion.identity);
         vr = velocityprofile(a, vmax, d, Time.time, traj, Pm);
         torque = controltorque(kp, kd, ki, LocVel.z, vr, vap);
         // Stores this step's forward speed for the next derivative term.
