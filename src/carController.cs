@@ -126,7 +126,7 @@ public class carController : MonoBehaviour
     {
         // Returns zero when the target lies straight ahead; otherwise the result is Atan2(x, z) in
         // degrees.
-        if (Mathf.Abs(x) == 0)
+        if (x == 0)
         {
             return 0;
         }

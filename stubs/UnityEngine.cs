@@ -47,7 +47,6 @@ public struct Quaternion
 public static class Mathf
 {
     public const float PI = MathF.PI;
-    public static float Abs(float f) => MathF.Abs(f);
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Cos(float f) => MathF.Cos(f);
     public static float Sin(float f) => MathF.Sin(f);
